@@ -46,7 +46,7 @@ namespace Evritra.Voice.Utilities.Addin
                     $"{nameof(TryDeleteDirectory)}({folder})");
 
                 // delete all files in folder
-                var files = System.IO.Directory.GetFiles(folder, "*", SearchOption.TopDirectoryOnly).ToArray();
+                var files = System.IO.Directory.GetFiles(folder, "*", SearchOption.TopDirectoryOnly);
                 foreach (var file in files)
                 {
                     try
@@ -63,7 +63,7 @@ namespace Evritra.Voice.Utilities.Addin
                 }
 
                 //Recursive delete child folders
-                var childFolders = System.IO.Directory.GetDirectories(folder, "*", SearchOption.TopDirectoryOnly).ToArray();
+                var childFolders = System.IO.Directory.GetDirectories(folder, "*", SearchOption.TopDirectoryOnly);
                 foreach (var childFolder in childFolders)
                 {
                     // The match is by exact string, so excludeFolder must be spelled as
